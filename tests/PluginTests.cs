@@ -59,6 +59,8 @@ namespace Watchtowers.Tests
             Transform floor = Child(towers[0], "collider_wood_floor");
             AssertNear(new Vector3(0, 6.15f, 0), floor.localPosition);
             AssertNear(new Vector3(4.4f, 0.3f, 4.4f), floor.GetComponent<BoxCollider>().size);
+            // A post keeps its vanilla width and depth.
+            AssertNear(new Vector3(0.3f, 1.5f, 0.3f), Child(towers[0], "collider_wood_pole_log").GetComponent<BoxCollider>().size);
         }
 
         [Fact]
