@@ -280,7 +280,7 @@ namespace Watchtowers
                     continue;
 
                 Matrix4x4 meshToRoot = toRoot * meshFilter.transform.localToWorldMatrix;
-                Bounds local = meshFilter.sharedMesh.bounds;
+                Bounds meshBounds = meshFilter.sharedMesh.bounds;
 
                 for (int corner = 0; corner < 8; corner++)
                 {
@@ -289,8 +289,8 @@ namespace Watchtowers
                     var offset = new Vector3((corner & 1) == 0 ? -1 : 1,
                                              (corner & 2) == 0 ? -1 : 1,
                                              (corner & 4) == 0 ? -1 : 1);
-                    Vector3 local3 = local.center + Vector3.Scale(local.extents, offset);
-                    Vector3 rootPoint = meshToRoot.MultiplyPoint3x4(local3);
+                    Vector3 meshPoint = meshBounds.center + Vector3.Scale(meshBounds.extents, offset);
+                    Vector3 rootPoint = meshToRoot.MultiplyPoint3x4(meshPoint);
 
                     // The first corner starts the bounds at zero size, so the bounds never include
                     // the origin unless a corner lies there.

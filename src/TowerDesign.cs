@@ -91,15 +91,15 @@ namespace Watchtowers
             design.Parts.Add(new TowerPart("stone_floor_2x2", new Vector3(0, 10, 0), new Vector3(4.4f, 0.4f, 4.4f)));
 
             // Posts at the corners and the middles of the floor's edge.
-            var cranny = new Vector3(0.8f, 1.5f, 0.8f);
+            var post = new Vector3(0.8f, 1.5f, 0.8f);
             // The middles of the edges are added below, making eight posts in all.
             foreach (Vector3 corner in Corners(2, 10))
-                design.Parts.Add(new TowerPart("stone_wall_1x1", corner, cranny));
+                design.Parts.Add(new TowerPart("stone_wall_1x1", corner, post));
 
-            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(0, 10, 2), cranny));
-            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(0, 10, -2), cranny));
-            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(2, 10, 0), cranny));
-            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(-2, 10, 0), cranny));
+            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(0, 10, 2), post));
+            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(0, 10, -2), post));
+            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(2, 10, 0), post));
+            design.Parts.Add(new TowerPart("stone_wall_1x1", new Vector3(-2, 10, 0), post));
 
             design.FirePrefab = "piece_groundtorch_green";
             design.FireBottom = new Vector3(0, 10.4f, 0);
