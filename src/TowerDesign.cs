@@ -66,7 +66,7 @@ namespace Watchtowers
                 design.Parts.Add(new TowerPart("wood_pole_log", new Vector3(position, 8, -2), pole));
             }
 
-            // Only x -1 to 1 on the x edges, so the corners are not posted twice.
+            // Only z -1 to 1 on the x edges, so the corners are not posted twice.
             for (int i = 1; i < 4; i++)
             {
                 float position = -2 + i;
